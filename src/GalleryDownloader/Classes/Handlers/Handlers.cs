@@ -1,0 +1,4 @@
+namespace Garvedor.GalleryDownloader.Classes.Handlers
+{
+    public delegate void UpdateEventHandler(Downloader downloaderState);
+}

@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Garvedor.GalleryDownloader.Classes.Handlers;
+using Garvedor.GalleryDownloader.Classes.Extensions;
+
+namespace Garvedor.GalleryDownloader.Classes
+{
+    public class Downloader : INotifyPropertyChanged
+    {
+        private string saveDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+        private List<DownloadPage> downloadPages = new List<DownloadPage>();
+        private ObservableCollection<DownloadPage> downloadedPages = new ObservableCollection<DownloadPage>();
+
+        private WebClient wc = new WebClient();
+
+        private string what;
+        private string where;
+
+        public string SaveDirectory
+        {
+            get
+            {
+                return saveDirectory;
+            }
+            set
+            {
+                saveDirectory = value;
+            }
+        }
+
+        public List<DownloadPage> DownloadPages
+        {
+            get
+            {
+                return downloadPages;
+            }
+            set
+            {
+                downloadPages = value;
+            }
+        }
+
+        public ObservableCollection<DownloadPage> DownloadedPages
+        {
+            get
+            {
+                return downloadedPages;
+            }
+            set
+            {
+                downloadedPages = value;
+            }
+        }
+
+        int maxConcurrentDownloads = 5;
+
+        Queue<DownloadImage> toDownload = new Queue<DownloadImage>();
+
+        public event UpdateEventHandler Update;
+
+        protected virtual void OnUpdate()
+        {
+            if (Update != null)
+                Update(this);
+        }
+
+        public event EventHandler Completed;
+
+        protected virtual void OnCompleted()
+        {
+            if (Completed != null)
+                Completed(this, new EventArgs());
+        }
+
+        public Downloader()
+        {
+            wc.DownloadDataCompleted += new DownloadDataCompletedEventHandler(wc_DownloadDataCompleted);
+            wc.DownloadFileCompleted += new AsyncCompletedEventHandler(wc_DownloadFileCompleted);
+            wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
+        }
+
+        void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        {
+            //not used at this point
+        }
+
+        void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        {
+            OnUpdate();
+            TryDownloadFile();
+        }
+
+        public void DownloadAsync()
+        {
+            foreach (var downloadPage in downloadPages)
+                foreach (var downloadImage in downloadPage.ImageLinks)
+                    toDownload.Enqueue(downloadImage);
+
+            TryDownloadFile();
+        }
+
+        private void TryDownloadFile()
+        {
+            if (toDownload.Any())
+            {
+                var di = toDownload.Dequeue();
+                DownloadFile(di);
+            }
+            else OnCompleted();
+        }
+
+        private void DownloadFile(DownloadImage downloadImage)
+        {
+            what = downloadImage.Link.AbsoluteUri;
+
+            string name = NotUsedFilename(what);
+            where = string.Format("{1}\\{0}", name, saveDirectory);
+            try
+            {
+                wc.DownloadFileAsync(new Uri(what), where);
+            }
+            catch (Exception)
+            {
+            }
+            downloadImage.DateDownloaded = DateTime.Now;
+            downloadImage.IsDownloaded = true;
+        }
+
+        void wc_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
+        {
+        }
+
+        private string NotUsedFilename(string absoluteUri)
+        {
+            string name = absoluteUri.Split(@"/".ToCharArray()).Last();
+            name = name.Replace("?", "");
+            name = name.Replace("+", "-");
+            name = name.Replace("%", "-");
+            var file = new FileInfo(string.Format("{0}\\{1}", saveDirectory, name));
+            string[] files = GetNames(file);
+
+            if (files.Any())
+            {
+                int nextNumber = 0;
+                var fileNamewithUnderscore = files.Select(n => new FileInfo(n).FileName().Split("_".ToArray(), StringSplitOptions.RemoveEmptyEntries));
+                if (fileNamewithUnderscore.Any())
+                {
+                    var numbers = fileNamewithUnderscore.Where(n => n.Count() > 1).Select(n => n.Last().ToInt());
+                    if (numbers.Any())
+                        nextNumber = numbers.Max();
+                }
+                var first = files.OrderBy(n => n).Select(n => new FileInfo(n)).FirstOrDefault();
+                var fileNameParts = first.FileName().Split("_".ToArray(), StringSplitOptions.RemoveEmptyEntries);
+                string fileNameBase = string.Empty;
+                if (fileNameParts.Length == 1)
+                    fileNameBase = fileNameParts[0];
+                else
+                {
+                    for (int i = 0; i < fileNameParts.Count(); i++)
+                    {
+                        if (i > 1)
+                            fileNameBase = fileNameBase + "_";
+                        fileNameBase = fileNameBase + fileNameParts[i];
+                    }
+                }
+                file = new FileInfo(string.Format("{0}\\{1}_{2}{3}", saveDirectory, fileNameBase, nextNumber + 1, file.Extension));
+            }
+            return file.Name;
+        }
+
+        private static string[] GetNames(FileInfo file)
+        {
+            return Directory.GetFiles(file.DirectoryName, string.Format("{0}*{1}", file.FileName(), file.Extension));
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+}
