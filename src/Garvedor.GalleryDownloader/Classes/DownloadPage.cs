@@ -162,7 +162,7 @@ namespace Garvedor.GalleryDownloader.Classes
         private string ResolveSiteImageRoot()
         {
             var uri = new Uri(Link);
-            string root = uri.DnsSafeHost;
+            string root = uri.Authority;
 
             foreach (var segment in uri.Segments)
                 if (segment.Contains(@"/"))
@@ -173,7 +173,7 @@ namespace Garvedor.GalleryDownloader.Classes
         private string ResolveSiteRoot()
         {
             var uri = new Uri(Link);
-            return uri.DnsSafeHost;
+            return uri.Authority;
         }
 
         private void FetchImages()
