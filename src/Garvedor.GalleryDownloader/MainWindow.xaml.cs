@@ -96,6 +96,7 @@ namespace Garvedor.GalleryDownloader
             pbDownloadProgress.Maximum = lbFetchedImages.Content.ToString().ToInt();
             pbDownloadProgress.Value = 0;
 
+            downloader.SaveDirectory = txDownloadFolder.Text;
             try
             {
                 var directoryInfo = new DirectoryInfo(txDownloadFolder.Text);

@@ -119,7 +119,7 @@ namespace Garvedor.GalleryDownloader.Classes
             what = downloadImage.Link.AbsoluteUri;
 
             string name = NotUsedFilename(what);
-            where = string.Format("{1}\\{0}", name, saveDirectory);
+            where = Path.Combine(saveDirectory, name);
             try
             {
                 wc.DownloadFileAsync(new Uri(what), where);
@@ -141,7 +141,7 @@ namespace Garvedor.GalleryDownloader.Classes
             name = name.Replace("?", "");
             name = name.Replace("+", "-");
             name = name.Replace("%", "-");
-            var file = new FileInfo(string.Format("{0}\\{1}", saveDirectory, name));
+            var file = new FileInfo(Path.Combine(saveDirectory, name));
             string[] files = GetNames(file);
 
             if (files.Any())
@@ -163,12 +163,12 @@ namespace Garvedor.GalleryDownloader.Classes
                 {
                     for (int i = 0; i < fileNameParts.Count(); i++)
                     {
-                        if (i > 1)
+                        if (i > 0)
                             fileNameBase = fileNameBase + "_";
                         fileNameBase = fileNameBase + fileNameParts[i];
                     }
                 }
-                file = new FileInfo(string.Format("{0}\\{1}_{2}{3}", saveDirectory, fileNameBase, nextNumber + 1, file.Extension));
+                file = new FileInfo(Path.Combine(saveDirectory, string.Format("{0}_{1}{2}", fileNameBase, nextNumber + 1, file.Extension)));
             }
             return file.Name;
         }

@@ -8,7 +8,7 @@ namespace Garvedor.GalleryDownloader.Classes
     {
         public static string FileName(this FileInfo file)
         {
-            string[] fullNameParts = file.FullName.Split(@"\".ToCharArray());
+            string[] fullNameParts = file.FullName.Split(Path.DirectorySeparatorChar);
             string last = fullNameParts.Last();
             string[] parts = last.Split(".".ToCharArray());
             string fileName = string.Empty;
