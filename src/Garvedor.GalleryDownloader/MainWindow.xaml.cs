@@ -40,7 +40,7 @@ namespace Garvedor.GalleryDownloader
 
         void downloader_Update(Downloader downloaderState)
         {
-            var dftpLatest = downloaderState.DownloadPages.Last();
+            var dftpLatest = downloaderState.DownloadPages.LastOrDefault();
             if(dftpLatest != null)
             {
                 var val = lbDownloadedImages.Content.ToString().ToInt();
@@ -79,7 +79,7 @@ namespace Garvedor.GalleryDownloader
             var nodes = doc.DocumentNode.SelectNodes("//a[@href]");
             if (nodes != null)
             {
-                foreach (var lnk in nodes.Select(a => a.Attributes["href"].Value))
+                foreach (var lnk in nodes.Select(a => new Uri(new Uri(p), a.Attributes["href"].Value).AbsoluteUri))
                 {
                     var existingLink = downloader.DownloadPages.Where(dp => dp.Link.ToLower().Equals(lnk.ToLower())).FirstOrDefault();
                     if (existingLink == null)
@@ -148,7 +148,8 @@ namespace Garvedor.GalleryDownloader
 
         private void txLink_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TryAddLinkFromTextBox();
+            if (e.Changes.Any(c => c.AddedLength > 1))
+                TryAddLinkFromTextBox();
         }
 
         private void TryAddLinkFromTextBox()

@@ -16,7 +16,7 @@ namespace Garvedor.GalleryDownloader.Tests
         {
             var files = new Dictionary<string, byte[]>
             {
-                { "/one/page.html", Encoding.UTF8.GetBytes("<a href=\"a.jpg\">1</a><a href=\"my_pic.png\">2</a>") },
+                { "/one/page.html", Encoding.UTF8.GetBytes("<a href=\"a.jpg\">1</a><a href=\"gone.jpg\">2</a><a href=\"my_pic.png\">3</a>") },
                 { "/two/page.html", Encoding.UTF8.GetBytes("<a href=\"a.jpg\">1</a><a href=\"my_pic.png\">2</a><a href=\"my_pic.png\">3</a>") },
                 { "/one/a.jpg", new byte[] { 1, 1 } },
                 { "/one/my_pic.png", new byte[] { 2, 2, 2 } },
@@ -25,6 +25,7 @@ namespace Garvedor.GalleryDownloader.Tests
             };
             string saveDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(saveDirectory);
+            File.WriteAllBytes(Path.Combine(saveDirectory, "a (2).jpg"), new byte[] { 9 });
             var downloader = new Downloader();
             int updates = 0;
             int completions = 0;
@@ -47,7 +48,8 @@ namespace Garvedor.GalleryDownloader.Tests
 
             Assert.Equal(1, completions);
             Assert.Equal(5, updates);
-            Assert.Equal(new[] { "a.jpg", "a_1.jpg", "my_pic.png", "my_pic_1.png", "my_pic_2.png" },
+            Assert.Equal(new[] { true, false, true }, downloader.DownloadPages[0].ImageLinks.Select(i => i.IsDownloaded));
+            Assert.Equal(new[] { "a (2).jpg", "a.jpg", "a_1.jpg", "my_pic.png", "my_pic_1.png", "my_pic_2.png" },
                 Directory.GetFiles(saveDirectory).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.Equal(files["/one/a.jpg"], File.ReadAllBytes(Path.Combine(saveDirectory, "a.jpg")));
             Assert.Equal(files["/two/a.jpg"], File.ReadAllBytes(Path.Combine(saveDirectory, "a_1.jpg")));

@@ -74,7 +74,7 @@ namespace Garvedor.GalleryDownloader.Classes
 
         private string NormalizeUri(string link)
         {
-            if (link.ToLower().Contains("http://"))
+            if (link.ToLower().Contains("http://") || link.ToLower().Contains("https://"))
                 return link;
             else if (link.ToLower()[0] == '/')
                 link = string.Format("http://{0}{1}", dp.SiteRoot, link);

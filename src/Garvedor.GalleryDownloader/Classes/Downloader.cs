@@ -91,7 +91,14 @@ namespace Garvedor.GalleryDownloader.Classes
 
         void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            OnUpdate();
+            if (e.Error == null)
+                OnUpdate();
+            else
+            {
+                ((DownloadImage)e.UserState).IsDownloaded = false;
+                if (File.Exists(where))
+                    File.Delete(where);
+            }
             TryDownloadFile();
         }
 
@@ -122,7 +129,7 @@ namespace Garvedor.GalleryDownloader.Classes
             where = Path.Combine(saveDirectory, name);
             try
             {
-                wc.DownloadFileAsync(new Uri(what), where);
+                wc.DownloadFileAsync(new Uri(what), where, downloadImage);
             }
             catch (Exception)
             {
@@ -144,7 +151,7 @@ namespace Garvedor.GalleryDownloader.Classes
             var file = new FileInfo(Path.Combine(saveDirectory, name));
             string[] files = GetNames(file);
 
-            if (files.Any())
+            if (file.Exists)
             {
                 int nextNumber = 0;
                 var fileNamewithUnderscore = files.Select(n => new FileInfo(n).FileName().Split("_".ToArray(), StringSplitOptions.RemoveEmptyEntries));
@@ -154,8 +161,7 @@ namespace Garvedor.GalleryDownloader.Classes
                     if (numbers.Any())
                         nextNumber = numbers.Max();
                 }
-                var first = files.OrderBy(n => n).Select(n => new FileInfo(n)).FirstOrDefault();
-                var fileNameParts = first.FileName().Split("_".ToArray(), StringSplitOptions.RemoveEmptyEntries);
+                var fileNameParts = file.FileName().Split("_".ToArray(), StringSplitOptions.RemoveEmptyEntries);
                 string fileNameBase = string.Empty;
                 if (fileNameParts.Length == 1)
                     fileNameBase = fileNameParts[0];
