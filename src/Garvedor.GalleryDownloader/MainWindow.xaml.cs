@@ -40,8 +40,8 @@ namespace Garvedor.GalleryDownloader
 
         void downloader_Update(Downloader downloaderState)
         {
-            var dftpLatest = downloaderState.DownloadPages.LastOrDefault();
-            if(dftpLatest != null)
+            var latestPage = downloaderState.DownloadPages.LastOrDefault();
+            if(latestPage != null)
             {
                 var val = lbDownloadedImages.Content.ToString().ToInt();
                 lbDownloadedImages.Content = ++val;
@@ -71,15 +71,15 @@ namespace Garvedor.GalleryDownloader
             downloader.DownloadPages.Add(new DownloadPage(link, false));
         }
 
-        private void AddFolderLinkToList(string p)
+        private void AddFolderLinkToList(string folderLink)
         {
             var web = new HtmlWeb();
-            var doc = web.Load(p);
+            var doc = web.Load(folderLink);
 
             var nodes = doc.DocumentNode.SelectNodes("//a[@href]");
             if (nodes != null)
             {
-                foreach (var lnk in nodes.Select(a => new Uri(new Uri(p), a.Attributes["href"].Value).AbsoluteUri))
+                foreach (var lnk in nodes.Select(a => new Uri(new Uri(folderLink), a.Attributes["href"].Value).AbsoluteUri))
                 {
                     var existingLink = downloader.DownloadPages.Where(dp => dp.Link.ToLower().Equals(lnk.ToLower())).FirstOrDefault();
                     if (existingLink == null)
