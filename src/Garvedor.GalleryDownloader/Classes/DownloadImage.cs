@@ -67,8 +67,7 @@ namespace Garvedor.GalleryDownloader.Classes
         public DownloadImage(DownloadPage downloadPage, string link)
         {
             dp = downloadPage;
-            string normalized = NormalizeUri(link);
-            Link = new Uri(normalized);
+            Link = new Uri(NormalizeUri(link));
             Name = Link.Segments.LastOrDefault();
         }
 

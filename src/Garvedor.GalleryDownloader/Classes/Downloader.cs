@@ -115,8 +115,7 @@ namespace Garvedor.GalleryDownloader.Classes
         {
             if (toDownload.Any())
             {
-                var di = toDownload.Dequeue();
-                DownloadFile(di);
+                DownloadFile(toDownload.Dequeue());
             }
             else OnCompleted();
         }
